@@ -8,22 +8,32 @@ namespace GARMETRO.DocAth.Helper.Tests
 {
     /// <summary>
     /// Runs the configuration service stand-in at the address of this assembly's App.config, with
-    /// a data file written here, for all tests of the "DocAttachService" collection.
+    /// a data file written here, for all tests of the "DocAttachService" collection. The share
+    /// that the data names, \\tmp\NAME\in with NAME the last part of Root, is Root/in on this
+    /// machine (MONO_IOMAP=all).
     /// </summary>
     public class DocAttachServiceFixture : IDisposable
     {
+        public readonly string Root = Path.Combine("/tmp", "docattach-tests-" + Guid.NewGuid().ToString("N"));
         private readonly Process service;
 
         public DocAttachServiceFixture()
         {
-            string address = new Docattach_latestSrvClient().Endpoint.Address.ToString();
-            string dataFile = Path.GetTempFileName();
+            Directory.CreateDirectory(Path.Combine(Root, "in", "sub"));
+            Directory.CreateDirectory(Path.Combine(Root, "other"));
+            Directory.CreateDirectory(Path.Combine(Root, "src"));
+            string share = "\\" + Path.GetFileName(Root) + "\\in";
+            string dataFile = Path.Combine(Root, "config.txt");
             File.WriteAllLines(dataFile, new[]
             {
-                "AP|http|tmp|\\docattach\\in|/sub|ap|LOCAL\\root|pwd",
-                "US|http|tmp|\\docattach\\in||US|LOCAL\\root|pwd",
-                "NOOPTION|http|tmp|\\docattach\\in|||LOCAL\\root|pwd"
+                "AP|http|tmp|" + share + "|/sub|ap|LOCAL\\root|pwd",
+                "US|http|tmp|" + share + "||US|LOCAL\\root|pwd",
+                "NOOPTION|http|tmp|" + share + "|||LOCAL\\root|pwd",
+                "NOSERVER|http||" + share + "||ov|LOCAL\\root|pwd",
+                "NOBODY|http|tmp|" + share + "||ov|LOCAL\\nobody|pwd",
+                "NOACCOUNT|http|tmp|" + share + "||ov|LOCAL\\no-such-account|pwd"
             });
+            string address = new Docattach_latestSrvClient().Endpoint.Address.ToString();
             string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DocAttachService.exe");
             service = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + address + " \"" + dataFile + "\"")
             {
@@ -39,6 +49,7 @@ namespace GARMETRO.DocAth.Helper.Tests
         {
             service.StandardInput.WriteLine();
             service.WaitForExit();
+            Directory.Delete(Root, true);
         }
     }
 
