@@ -425,7 +425,10 @@ namespace GARMETRO.DocAth.Helper
                         string validateDestFolder = "";
                         string overwritemsg = "";
 
-                        if (impersonateValidUser(UserName.Substring(0, UserName.IndexOf("\\")), UserName.Substring(UserName.IndexOf("\\") + 1, UserName.Length - UserName.IndexOf("\\") - 1), Password))
+                        // A name with no domain part (such as user@example.com) is passed whole,
+                        // with a null domain; an empty name is passed as null, and the logon
+                        // refuses it.
+                        if (impersonateValidUser(UserName == null || UserName.IndexOf("\\") < 0 ? null : UserName.Substring(0, UserName.IndexOf("\\")), UserName == null ? null : UserName.Substring(UserName.IndexOf("\\") + 1, UserName.Length - UserName.IndexOf("\\") - 1), Password))
                         {
                             try
                             {
@@ -624,6 +627,7 @@ namespace GARMETRO.DocAth.Helper
                     {
                         _WindowsIdentity = new WindowsIdentity(tokenDuplicate);
                         impersonationContext = _WindowsIdentity.Impersonate();
+                        _WindowsIdentity.Dispose();
 
                         // Both native handles are closed on the success path and on the failure
                         // path below.

@@ -15,7 +15,7 @@
 
 int LogonUserA(const char *user, const char *domain, const char *password, int logonType, int logonProvider, intptr_t *token)
 {
-    struct passwd *account = getpwnam(user);
+    struct passwd *account = user == NULL ? NULL : getpwnam(user);
     if (account == NULL)
         return 0;
     *token = (intptr_t)account->pw_uid;

@@ -31,7 +31,9 @@ namespace GARMETRO.DocAth.Helper.Tests
                 "NOOPTION|http|tmp|" + share + "|||LOCAL\\root|pwd",
                 "NOSERVER|http||" + share + "||ov|LOCAL\\root|pwd",
                 "NOBODY|http|tmp|" + share + "||ov|LOCAL\\nobody|pwd",
-                "NOACCOUNT|http|tmp|" + share + "||ov|LOCAL\\no-such-account|pwd"
+                "NOACCOUNT|http|tmp|" + share + "||ov|LOCAL\\no-such-account|pwd",
+                "NOUSER|http|tmp|" + share + "||ov||pwd",
+                "NODOMAIN|http|tmp|" + share + "||ov|root|pwd"
             });
             string address = new Docattach_latestSrvClient().Endpoint.Address.ToString();
             string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DocAttachService.exe");

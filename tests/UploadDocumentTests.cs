@@ -68,6 +68,15 @@ namespace GARMETRO.DocAth.Helper.Tests
         }
 
         [Fact]
+        public void UploadDocument_AccountWithoutDomain_LogsOn()
+        {
+            GarmetroDocAthHelper helper = Helper("NODOMAIN", "nodomain.txt");
+
+            Assert.True(helper.UploadDocument());
+            Assert.Equal("new", File.ReadAllText(Path.Combine(service.Root, "in", "nodomain.txt")));
+        }
+
+        [Fact]
         public void UploadDocument_CallerDestination_UsedAsIs()
         {
             GarmetroDocAthHelper helper = Helper("AP", "mine.txt");
@@ -84,6 +93,7 @@ namespace GARMETRO.DocAth.Helper.Tests
         [InlineData("US", "file", "xx", true, "Please specify the proper value of OverwriteOptions. It Should be ov/ap/re.")]
         [InlineData("US", "file", "ov", false, "Source File does not exist!")]
         [InlineData("NOACCOUNT", "file", null, true, "User has no rights to perform the operation.")]
+        [InlineData("NOUSER", "file", null, true, "User has no rights to perform the operation.")]
         public void UploadDocument_Refused_Throws(string component, string protocol, string option, bool sourceExists, string message)
         {
             string fileName = Guid.NewGuid().ToString("N") + ".txt";
