@@ -422,7 +422,6 @@ namespace GARMETRO.DocAth.Helper
                     // form, and the method returns false.
                     if (DestPath.StartsWith(@"\\"))
                     {
-                        string validateDestFolder = "";
                         string overwritemsg = "";
 
                         // A name with no domain part (such as user@example.com) is passed whole,
@@ -475,8 +474,8 @@ namespace GARMETRO.DocAth.Helper
                                     // The option is validated only after the target name is built.
                                     // An unknown value throws its message before anything is
                                     // copied.
-                                    validateDestFolder = ValidateUserInput(OverwriteOptions, "OverwriteOptions");
-                                    if (validateDestFolder == "S")
+                                    overwritemsg = ValidateUserInput(OverwriteOptions, "OverwriteOptions");
+                                    if (overwritemsg == "S")
                                     {
                                         //check directory existance
                                         string directoryToCreate = Path.GetDirectoryName(DestPath);
@@ -496,7 +495,7 @@ namespace GARMETRO.DocAth.Helper
                                     }
                                     else
                                     {
-                                        throw new Exception(validateDestFolder);
+                                        throw new Exception(overwritemsg);
                                     }
                                 }
                                 else
