@@ -217,8 +217,7 @@ namespace GARMETRO.DocAth.Helper
                 // configuration.
                 if (!string.IsNullOrEmpty(_DocAttachWebServiceURL) && !string.IsNullOrEmpty(_DocAttachWebServiceURL.Trim()))
                 {
-                    System.ServiceModel.EndpointAddress endpointURL = new System.ServiceModel.EndpointAddress(_DocAttachWebServiceURL);
-                    docAttachClient.Endpoint.Address = endpointURL;
+                    docAttachClient.Endpoint.Address = new System.ServiceModel.EndpointAddress(_DocAttachWebServiceURL);
                 }
                 getConfigReq = new GetInt_docath_get_configserviceRequest();
                 getConfigRes = new GetInt_docath_get_configserviceResponse();
@@ -529,11 +528,11 @@ namespace GARMETRO.DocAth.Helper
 
                 }
             }
-            catch (IOException io)
+            catch (IOException)
             {
                 throw;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 throw;
             }
@@ -552,7 +551,7 @@ namespace GARMETRO.DocAth.Helper
         {
             string NWFolderRootPath = @"\\";
             string[] FolderSepration = strNWPath.Split('\\');
-            isContainsSubFolder = (FolderSepration.Length > 5) ? true : false;
+            isContainsSubFolder = FolderSepration.Length > 5;
             for (int i = 2; i <= 3; i++)
             {
                 NWFolderRootPath = NWFolderRootPath + FolderSepration[i] + @"\";
@@ -579,7 +578,7 @@ namespace GARMETRO.DocAth.Helper
                     _strFileName = Path.GetFileName(a_path);
 
                 }
-                catch (ArgumentException Aex)
+                catch (ArgumentException)
                 {
                     return false;
                 }
